@@ -1,0 +1,7 @@
+namespace OxLogger
+{
+	/// <summary>
+	/// Handler signature for events that pass a StringChangedEvent.
+	/// </summary>
+	public delegate void StringChangedHandler(object sender, StringChangedEvent args);
+}
