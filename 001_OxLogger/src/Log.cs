@@ -262,6 +262,8 @@ namespace OxLogger
 
 		private static void GenerateNewMessageEvent(string message, Types type)
 		{
+			message = AddMarkToMessage(message, type, LogToEventMessage.WithDateMark, LogToEventMessage.WithTypeMark);
+
             if (NewMessage != null)
             {
                 if (_currentSynchronizationControl != null)
