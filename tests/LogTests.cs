@@ -85,7 +85,7 @@ namespace OxLibraries.Tests
 		}
 
 		[Fact]
-		public void BoxGetsOneColouredLinePerMessageAndScrollsToEnd()
+		public void BoxGetsOneColouredLinePerMessage()
 		{
 			Log.StartWriteLogToRichTextBox(_box);
 
@@ -246,11 +246,7 @@ namespace OxLibraries.Tests
 
 		private static string TakeRecord(string record)
 		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!File.Exists(record) && watch.ElapsedMilliseconds < 10000)
-			{
-				Thread.Sleep(50);
-			}
+			Pump(() => File.Exists(record));
 			Thread.Sleep(100);
 			string argument = File.ReadAllText(record);
 			File.Delete(record);
