@@ -62,9 +62,8 @@ namespace OxLibraries.Tests
 			string datePrefix = Regex.Escape("[" + DateTime.Now.ToShortDateString() + " - ");
 			string[] lines = ReadWhenStill(path);
 			Assert.All(lines, line => Assert.Matches("^" + datePrefix + @"[^\]]+\] ", line));
-			// Appends run on the thread pool, so their order in the file is not fixed.
-			Assert.Equal(new[] { "[Critical] four", "[Error   ] three", "[Info    ] one", "[Warning ] two" },
-			             lines.Select(line => line.Substring(line.IndexOf("] ") + 2)).OrderBy(line => line));
+			Assert.Equal(new[] { "[Info    ] one", "[Warning ] two", "[Error   ] three", "[Critical] four" },
+			             lines.Select(line => line.Substring(line.IndexOf("] ") + 2)));
 		}
 
 		[Fact]
@@ -87,18 +86,24 @@ namespace OxLibraries.Tests
 		[Fact]
 		public void BoxGetsOneColouredLinePerMessage()
 		{
+			TextBox typing = new TextBox();
+			_form.Controls.Add(typing);
+			typing.Focus();
 			Log.StartWriteLogToRichTextBox(_box);
 
+			// The second message wraps in the box, and the box never takes the focus.
+			string wrapped = string.Join(" ", Enumerable.Repeat("two", 100));
 			Log.InfoMessage = "one";
-			Log.WarningMessage = "two";
+			Log.WarningMessage = wrapped;
 			Log.ErrorMessage = "three";
 			Log.CriticalMessage = "four";
 
-			Assert.Equal(new[] { "one", "two", "three", "four", "" }, _box.Lines);
+			Assert.True(typing.Focused);
+			Assert.Equal(new[] { "one", wrapped, "three", "four", "" }, _box.Lines);
 			Color[] colors = { Color.Black, Color.Blue, Color.Red, Color.DarkOrange };
 			for (int line = 0; line < colors.Length; line++)
 			{
-				_box.SelectLine(line);
+				_box.Select(_box.Find(_box.Lines[line]), _box.Lines[line].Length);
 				Assert.Equal(colors[line].ToArgb(), _box.SelectionColor.ToArgb());
 			}
 		}

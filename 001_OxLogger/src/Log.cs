@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using OxRichTextBoxCommands;
 
@@ -168,18 +169,20 @@ namespace OxLogger
 				LogToFile.WithTypeMark);
 
 			AppentMessageToFileHandler @delegate = new AppentMessageToFileHandler(AppentMessageToFile);
+			string fileName = LogToFile.FileName;
 
-			// The append runs on a thread-pool thread and the call returns at once; EndInvoke is
-			// never called, so an exception from the write is not seen here.
-			@delegate.BeginInvoke(fullMessage, LogToFile.FileName, null, null);
+			// The append runs on a thread-pool thread after the appends queued before it, and the
+			// call returns at once; an exception from the write is not seen here.
+			lock (FileLock)
+			{
+				_fileAppends = _fileAppends.ContinueWith(task => @delegate(fullMessage, fileName), TaskScheduler.Default);
+			}
 		}
 
 		private static void AppentMessageToFile(string message, string fileName)
 		{
-			// The rich text box object doubles as the lock, so file appends from queued delegates
-			// run one at a time; it starts as a fresh box, so a lock object exists before any box
-			// is attached.
-			Monitor.Enter(_logRichTextBox);
+			// File appends run one at a time.
+			Monitor.Enter(FileLock);
 
 			try
 			{
@@ -190,7 +193,7 @@ namespace OxLogger
 			}
 			finally
 			{
-				Monitor.Exit(_logRichTextBox);
+				Monitor.Exit(FileLock);
 			}
 		}
 
@@ -419,6 +422,8 @@ namespace OxLogger
 		}
 
 		private static RichTextBox _logRichTextBox = new RichTextBox();
+		private static readonly object FileLock = new object();
+		private static Task _fileAppends = Task.CompletedTask;
 		private static Control _currentSynchronizationControl;
 		#endregion 
 	}

@@ -14,9 +14,9 @@ namespace OxRichTextBoxCommands
         #region Selection-related Commands
         public static void SelectLine(this RichTextBox richTextBox, int line)
         {
-            int pos1 = richTextBox.GetFirstCharIndexFromLine(line);
-            // Lines splits on line breaks only, so an index from a wrapped line can disagree with
-            // GetFirstCharIndexFromLine; line must be within Lines or this throws.
+            // line counts line breaks, as Lines does, not the rows a long line wraps into; it must
+            // be within Lines or this throws.
+            int pos1 = richTextBox.Lines.Take(line).Sum(l => l.Length + 1);
             int numChar = richTextBox.Lines[line].Length;
             richTextBox.Select(pos1, numChar);
         }
@@ -75,7 +75,8 @@ namespace OxRichTextBoxCommands
 
         public static int GetCurrentLine(this RichTextBox richTextBox)
         {
-            int ccl = richTextBox.GetLineFromCharIndex(richTextBox.SelectionStart);
+            // The index into Lines: line breaks before the caret, not wrapped rows.
+            int ccl = richTextBox.Text.Take(richTextBox.SelectionStart).Count(c => c == '\n');
             return ccl;
         }
 
@@ -174,7 +175,6 @@ namespace OxRichTextBoxCommands
 
         public static void CursorToEnd(this RichTextBox richTextBox)
         {
-            richTextBox.Focus();
             // A start past the end of the text is clamped by the control, so this puts the caret
             // after the last character with nothing selected.
             richTextBox.Select(Int32.MaxValue, 0);
