@@ -168,7 +168,7 @@ namespace OxLogger
 				LogToFile.WithDateMark,
 				LogToFile.WithTypeMark);
 
-			AppentMessageToFileHandler @delegate = new AppentMessageToFileHandler(AppentMessageToFile);
+			AppendMessageToFileHandler @delegate = new AppendMessageToFileHandler(AppendMessageToFile);
 			string fileName = LogToFile.FileName;
 
 			// The append runs on a thread-pool thread after the appends queued before it, and the
@@ -179,7 +179,7 @@ namespace OxLogger
 			}
 		}
 
-		private static void AppentMessageToFile(string message, string fileName)
+		private static void AppendMessageToFile(string message, string fileName)
 		{
 			// File appends run one at a time.
 			Monitor.Enter(FileLock);
@@ -298,22 +298,22 @@ namespace OxLogger
 		/// </summary>
 		private static string AddMarkToMessage(string message, Types type, bool withDateMark, bool withTypeMark)
 		{
-			string messageWithType = message;
+			string markedMessage = message;
 			
 			if (withTypeMark)
 			{
-				messageWithType = AddTypeToMessage(messageWithType, type);
+				markedMessage = AddTypeToMessage(markedMessage, type);
 			}
 
 			if (withDateMark)
 			{
-				messageWithType = AddDataToMessage(messageWithType);
+				markedMessage = AddDateToMessage(markedMessage);
 			}
 
-			return messageWithType;
+			return markedMessage;
 		}
 
-		private static string AddDataToMessage(string message)
+		private static string AddDateToMessage(string message)
 		{
 			string currentDate = DateTime.Now.ToShortDateString(),
 			       currentTime = DateTime.Now.ToShortTimeString();
@@ -339,7 +339,7 @@ namespace OxLogger
 		#region Inner classes
 
 		private delegate void AppendMessageToRichTextBoxHandler(string message, Types type);
-		private delegate void AppentMessageToFileHandler(string message, string fileName);
+		private delegate void AppendMessageToFileHandler(string message, string fileName);
 		public enum Types
 		{
 			Info,

@@ -16,9 +16,9 @@ namespace OxRichTextBoxCommands
         {
             // line counts line breaks, as Lines does, not the rows a long line wraps into; it must
             // be within Lines or this throws.
-            int pos1 = richTextBox.Lines.Take(line).Sum(l => l.Length + 1);
+            int firstCharIndex = richTextBox.Lines.Take(line).Sum(l => l.Length + 1);
             int numChar = richTextBox.Lines[line].Length;
-            richTextBox.Select(pos1, numChar);
+            richTextBox.Select(firstCharIndex, numChar);
         }
 
         public static void SetLineBackColor(this RichTextBox richTextBox, int line, Color color)
