@@ -168,14 +168,13 @@ namespace OxLogger
 				LogToFile.WithDateMark,
 				LogToFile.WithTypeMark);
 
-			AppendMessageToFileHandler @delegate = new AppendMessageToFileHandler(AppendMessageToFile);
 			string fileName = LogToFile.FileName;
 
 			// The append runs on a thread-pool thread after the appends queued before it, and the
 			// call returns at once; an exception from the write is not seen here.
 			lock (FileLock)
 			{
-				_fileAppends = _fileAppends.ContinueWith(task => @delegate(fullMessage, fileName), TaskScheduler.Default);
+				_fileAppends = _fileAppends.ContinueWith(task => AppendMessageToFile(fullMessage, fileName), TaskScheduler.Default);
 			}
 		}
 
@@ -318,11 +317,10 @@ namespace OxLogger
 			string currentDate = DateTime.Now.ToShortDateString(),
 			       currentTime = DateTime.Now.ToShortTimeString();
 
-			string messageWithType = String.Format("[{0} - {1}] {2}",
-			                                       currentDate,
-			                                       currentTime,
-			                                       message);
-			return messageWithType;
+			return String.Format("[{0} - {1}] {2}",
+			                     currentDate,
+			                     currentTime,
+			                     message);
 		}
 
 		private static string AddTypeToMessage(string message, Types type)
@@ -339,7 +337,6 @@ namespace OxLogger
 		#region Inner classes
 
 		private delegate void AppendMessageToRichTextBoxHandler(string message, Types type);
-		private delegate void AppendMessageToFileHandler(string message, string fileName);
 		public enum Types
 		{
 			Info,

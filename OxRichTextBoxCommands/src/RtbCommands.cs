@@ -69,15 +69,13 @@ namespace OxRichTextBoxCommands
         {
             // Column of the caret within its line, zero-based: caret at index 15 on a line
             // starting at 10 gives 5.
-            int pos1 = richTextBox.SelectionStart - richTextBox.GetFirstCharIndexOfCurrentLine();
-            return pos1;
+            return richTextBox.SelectionStart - richTextBox.GetFirstCharIndexOfCurrentLine();
         }
 
         public static int GetCurrentLine(this RichTextBox richTextBox)
         {
             // The index into Lines: line breaks before the caret, not wrapped rows.
-            int ccl = richTextBox.Text.Take(richTextBox.SelectionStart).Count(c => c == '\n');
-            return ccl;
+            return richTextBox.Text.Take(richTextBox.SelectionStart).Count(c => c == '\n');
         }
 
         public static void TextInsert(this RichTextBox richTextBox, string text)
