@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using OxRichTextBoxCommands;
@@ -180,20 +179,11 @@ namespace OxLogger
 
 		private static void AppendMessageToFile(string message, string fileName)
 		{
-			// File appends run one at a time.
-			Monitor.Enter(FileLock);
+			// Appends run one at a time, each chained after the one before it by WriteToFile.
+			StreamWriter sw = new StreamWriter(fileName, true);
 
-			try
-			{
-				StreamWriter sw = new StreamWriter(fileName, true);
-
-				sw.WriteLine(message);
-				sw.Close();
-			}
-			finally
-			{
-				Monitor.Exit(FileLock);
-			}
+			sw.WriteLine(message);
+			sw.Close();
 		}
 
 		/// <summary>
